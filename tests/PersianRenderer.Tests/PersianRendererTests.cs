@@ -11,7 +11,7 @@ public class PersianRendererTests
     [Fact]
     public void RenderSingleLineShapesLigatesAndReverses()
     {
-        // سلام : seen medial+final lam-alef, initial seen, final meem
+        // سلام : the slot the ligature frees, final meem, final lam-alef, initial seen
         Assert.Equal("\0\uFEE1\uFEFC\uFEB3", PersianRenderer.RenderStrSingleLine("سلام"));
     }
 
