@@ -608,6 +608,12 @@ public static class PersianRenderer
         {
             return e.Message;
         };
+        // drop the slots that a ligature (or the portion) left empty, with their map entries
+        int filled = 0;
+        for (int i = 0; i < charArr.Length; i++)
+            if (charArr[i] != '\0') { charArr[filled] = charArr[i]; replacementMap[filled++] = replacementMap[i]; }
+        Array.Resize(ref charArr, filled);
+        Array.Resize(ref replacementMap, filled);
         return new string(charArr);
     }
     public static string RenderStrSingleLine(string str, NumberMode numberMode, int StartIndex, int Len)
@@ -850,7 +856,7 @@ public static class PersianRenderer
         {
             return e.Message;
         };
-        return new string(charArr);
+        return new string(charArr).Replace("\0", "");  // drop the slots that a ligature (or the portion) left empty
     }
     public static string RenderStrSingleLine(string str, NumberMode numberMode)
     {
@@ -1092,7 +1098,7 @@ public static class PersianRenderer
         {
             return e.Message;
         };
-        return new string(charArr);
+        return new string(charArr).Replace("\0", "");  // drop the slots that a ligature left empty
     }
     public static string RenderStrSingleLine(string str)
     {
@@ -1332,7 +1338,7 @@ public static class PersianRenderer
         {
             return e.Message;
         };
-        return new string(charArr);
+        return new string(charArr).Replace("\0", "");  // drop the slots that a ligature left empty
     }
 
     /// <summary>
@@ -1541,7 +1547,7 @@ public static class PersianRenderer
         {
             return e.Message;
         };
-        return new string(charArr);
+        return new string(charArr).Replace("\0", "");  // drop the slots that a ligature left empty
     }
     /// <summary>
     /// Convert String with arabic character to DisplayType for GUi

@@ -3,7 +3,7 @@ using Xunit;
 
 /// <summary>
 /// Jobs of PersianRenderer through its public calls, then the rules they rest on.
-/// Rendered strings are presentation forms in visual order; '\0' fills the slots a ligature frees.
+/// Rendered strings are presentation forms in visual order; a ligature's output is one character.
 /// </summary>
 public class PersianRendererTests
 {
@@ -11,8 +11,8 @@ public class PersianRendererTests
     [Fact]
     public void RenderSingleLineShapesLigatesAndReverses()
     {
-        // سلام : the slot the ligature frees, final meem, final lam-alef, initial seen
-        Assert.Equal("\0\uFEE1\uFEFC\uFEB3", PersianRenderer.RenderStrSingleLine("سلام"));
+        // سلام : final meem, final lam-alef, initial seen
+        Assert.Equal("\uFEE1\uFEFC\uFEB3", PersianRenderer.RenderStrSingleLine("سلام"));
     }
 
     [Fact]
@@ -31,8 +31,8 @@ public class PersianRendererTests
         const string str = "بابا سلام hello";
         int[] replacementMap;
         string rendered = PersianRenderer.RenderStrSingleLine(str, PersianRenderer.NumberMode.English, 5, 10, out replacementMap);
-        Assert.Equal(" hello\0\0\0\0\0\0\uFEE1\uFEFC\uFEB3", rendered);
-        Assert.Equal(new[] { 9, 10, 11, 12, 13, 14, 0, 0, 0, 0, 0, 0, 8, 6, 5 }, replacementMap);
+        Assert.Equal(" hello\uFEE1\uFEFC\uFEB3", rendered);
+        Assert.Equal(new[] { 9, 10, 11, 12, 13, 14, 8, 6, 5 }, replacementMap);
         Assert.Equal(rendered, PersianRenderer.RenderStrSingleLine(str, PersianRenderer.NumberMode.English, 5, 10));
     }
 
@@ -47,6 +47,7 @@ public class PersianRendererTests
     public void RenderForTextMeshKeepsLamAndAlefApart()
     {
         Assert.Equal("\uFEE1\uFE8E\uFEE0\uFEB3", PersianRenderer.RenderStrForTextMesh("سلام", PersianRenderer.NumberMode.English));
+        Assert.Equal("\uFDFC \uFEE9\uFEA9", PersianRenderer.RenderStrForTextMesh("ده ريال", PersianRenderer.NumberMode.English));
         Assert.Equal("\uFEE1\uFE8E\uFEE0\uFEB3" + Environment.NewLine + "\u06F1\u06F2", PersianRenderer.RenderStrForTextMeshMultiLine("سلام\r\n12", PersianRenderer.NumberMode.PersianMode2));
     }
     #endregion
@@ -55,14 +56,14 @@ public class PersianRendererTests
     [Fact]
     public void RialSignOnlyAtWordEnd()
     {
-        Assert.Equal("\0\0\0\uFDFC \uFEE9\uFEA9", PersianRenderer.RenderStrSingleLine("ده ريال"));
+        Assert.Equal("\uFDFC \uFEE9\uFEA9", PersianRenderer.RenderStrSingleLine("ده ريال"));
         Assert.Equal("\uFBFD\uFEDF\uFE8E\uFEF3\uFEAD", PersianRenderer.RenderStrSingleLine("ريالی"));
     }
 
     [Fact]
     public void PairedSignsKeepLeftToRightRunReadable()
     {
-        Assert.Equal("\0\uFE8E\uFBFF\uFEE7\uFEA9 (test) \uFEE1\uFEFC\uFEB3", PersianRenderer.RenderStrSingleLine("سلام (test) دنیا"));
+        Assert.Equal("\uFE8E\uFBFF\uFEE7\uFEA9 (test) \uFEE1\uFEFC\uFEB3", PersianRenderer.RenderStrSingleLine("سلام (test) دنیا"));
     }
 
     [Fact]
@@ -76,7 +77,7 @@ public class PersianRendererTests
     {
         Assert.Equal("\uFB83\uFE91", PersianRenderer.RenderStrSingleLine("بڍ"));
         Assert.Equal("\uFE90\uFB65\uFE91", PersianRenderer.RenderStrSingleLine("بٿب"));
-        Assert.Equal("\0\uFE8E\uFBFF\uFEE7\uFEA9 \u276Atest\u276B \uFEE1\uFEFC\uFEB3", PersianRenderer.RenderStrSingleLine("سلام ❪test❫ دنیا"));
+        Assert.Equal("\uFE8E\uFBFF\uFEE7\uFEA9 \u276Atest\u276B \uFEE1\uFEFC\uFEB3", PersianRenderer.RenderStrSingleLine("سلام ❪test❫ دنیا"));
     }
 
     [Fact]
