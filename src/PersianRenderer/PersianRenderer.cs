@@ -34,27 +34,27 @@ public static class PersianRenderer
         public TraceInfo traceToSign;
         public TraceInfo traceToSignTraceToSign;
         /// <summary>
-        /// this Method check that is pos pointer a splitPairedSingSTART ?
+        /// this Method check that is pos pointer a splitPairedSignStart ?
         /// </summary>
-        public bool IsSplitPairedSingSTART(ref char[] str, int pos)
+        public bool IsSplitPairedSignStart(ref char[] str, int pos)
         {
             for (int i = pos - 1; i >= 0; i--)
                 if (str[i] != ' ' || !IsPairedSign(str[i]))
-                    if (TraceToPairedSing(ref str, pos + 1).ABSLeftToRight)
+                    if (TraceToPairedSign(ref str, pos + 1).ABSLeftToRight)
                         return true;
-            if (TraceToPairedSing(ref str, pos + 1).RightToLeft)
+            if (TraceToPairedSign(ref str, pos + 1).RightToLeft)
                 return true;
             else
                 return false;
         }
         /// <summary>
-        /// IsPairedSplitSingEND
+        /// IsSplitPairedSignEnd
         /// </summary>
-        public bool IsPairedSplitSingEND(ref char[] str, int pos)
+        public bool IsSplitPairedSignEnd(ref char[] str, int pos)
         {
-            if (TraceToPairedSing(ref str, pos + 1).ABSLeftToRight && traceToSignTraceToSign.RightToLeft)
+            if (TraceToPairedSign(ref str, pos + 1).ABSLeftToRight && traceToSignTraceToSign.RightToLeft)
                 return true;
-            if (TraceToPairedSing(ref str, pos + 1).RightToLeft || TraceToPairedSingRev(ref str, pos - 1).RightToLeft)
+            if (TraceToPairedSign(ref str, pos + 1).RightToLeft || TraceToPairedSignRev(ref str, pos - 1).RightToLeft)
                 return true;
             return false;
         }
@@ -63,17 +63,17 @@ public static class PersianRenderer
         /// </summary>
         public bool IsJoinableStart(ref char[] str, int pos)
         {
-            if (TraceToPairedSing(ref str, pos + 1).ABSLeftToRight && TraceToPairedSing(ref str, pos + 1).NextValue < str.Length - 1 && TraceToPairedSingRev(ref str, pos - 1).RightToLeft)
+            if (TraceToPairedSign(ref str, pos + 1).ABSLeftToRight && TraceToPairedSign(ref str, pos + 1).NextValue < str.Length - 1 && TraceToPairedSignRev(ref str, pos - 1).RightToLeft)
                 return true;
             else
                 return false;
         }
         /// <summary>
-        /// IsJoineablePairedSing
+        /// IsJoinablePairedSign
         /// </summary>
-        public bool IsJoineablePairedSing(ref char[] str, ref int firstPointer, ref int secondPointer)
+        public bool IsJoinablePairedSign(ref char[] str, ref int firstPointer, ref int secondPointer)
         {
-            if (!TraceToPairedSing(ref str, firstPointer + secondPointer + 1).RightToLeft || TraceToPairedSing(ref str, firstPointer + secondPointer + 1).NextValue == str.Length - 1 && TraceToPairedSingRev(ref str, firstPointer + secondPointer - 1).ABSLeftToRight)
+            if (!TraceToPairedSign(ref str, firstPointer + secondPointer + 1).RightToLeft || TraceToPairedSign(ref str, firstPointer + secondPointer + 1).NextValue == str.Length - 1 && TraceToPairedSignRev(ref str, firstPointer + secondPointer - 1).ABSLeftToRight)
             {
                 int lastPos = firstPointer + secondPointer;
                 for (int i = lastPos + 1; i < str.Length; i++)
@@ -87,9 +87,9 @@ public static class PersianRenderer
             return false;
         }
         /// <summary>
-        /// TraceToPairedSing Rev - (Integer) start => characterIndex and seek to paired sign
+        /// TraceToPairedSign Rev - (Integer) start => characterIndex and seek to paired sign
         /// </summary>
-        public TraceInfo TraceToPairedSingRev(ref char[] str, int start)
+        public TraceInfo TraceToPairedSignRev(ref char[] str, int start)
         {
             var retTraceInfo = new TraceInfo { NextValue = 0, RightToLeft = false, ABSRightToLeft = true, ABSLeftToRight = true };
             try
@@ -124,9 +124,9 @@ public static class PersianRenderer
             return retTraceInfo;
         }
         /// <summary>
-        /// TraceToPairedSing - (Integer) start => characterIndex and seek to paired sign
+        /// TraceToPairedSign - (Integer) start => characterIndex and seek to paired sign
         /// </summary>
-        public TraceInfo TraceToPairedSing(ref char[] str, int start)
+        public TraceInfo TraceToPairedSign(ref char[] str, int start)
         {
             var retTraceInfo = new TraceInfo { NextValue = 0, RightToLeft = false, ABSRightToLeft = true, ABSLeftToRight = true };
             try
@@ -181,7 +181,7 @@ public static class PersianRenderer
                 return false;
         }
         /// <summary>
-        /// start => start to seek pairedSing until found!
+        /// start => start to seek pairedSign until found!
         ///
         /// return - (Integer) : EndPointer [start+ret.value]
         /// </summary>
@@ -197,7 +197,7 @@ public static class PersianRenderer
             return start + ret;
         }
         /// <summary>
-        /// start => start to seek pairedSing until found!
+        /// start => start to seek pairedSign until found!
         ///
         /// return - (Integer) : EndPointer [start-ret.value]
         /// </summary>
@@ -270,11 +270,11 @@ public static class PersianRenderer
             this.isRightToLeft     = this.IsRightToLeft(str[Index]);
             this.isPairedSign      = this.IsPairedSign(str[Index]);
             if (Index + 1 < str.Length)
-                this.traceToSign       = this.TraceToPairedSing(ref str, Index + 1);
+                this.traceToSign       = this.TraceToPairedSign(ref str, Index + 1);
             else
                 this.traceToSign.NextValue = -2;
             if (this.traceToSign.NextValue > -2 && this.traceToSign.NextValue + 2 < str.Length)
-                this.traceToSignTraceToSign = this.TraceToPairedSing(ref str, this.TraceIsPairedSign(ref str, this.traceToSign.NextValue) + 2);
+                this.traceToSignTraceToSign = this.TraceToPairedSign(ref str, this.TraceIsPairedSign(ref str, this.traceToSign.NextValue) + 2);
             else
                 this.traceToSignTraceToSign.NextValue = -2;
         }
@@ -548,8 +548,8 @@ public static class PersianRenderer
             {
                 formatingDataSeek.Calculate(ref charArr, i);
                 if ((!formatingDataSeek.isRightToLeft && !formatingDataSeek.isPairedSign && charArr[i] != ' ')     // LeftToRight character
-                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSing(ref charArr, i + 1).RightToLeft))     // ' '
-                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSingSTART(ref charArr , i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr , i))))                  // PairedSing
+                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSign(ref charArr, i + 1).RightToLeft))     // ' '
+                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSignStart(ref charArr , i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr , i))))                  // PairedSign
                 {
                     iIteratorHead = 1;
                     for (; iIteratorHead + i < charArr.Length; iIteratorHead++)
@@ -559,7 +559,7 @@ public static class PersianRenderer
                         StopSeq = true;
                         // Stop condition
                         if (formatingDataSeekSeq.isRightToLeft    // Stop
-                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoineablePairedSing(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr , i + iIteratorHead)))     // Stop
+                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoinablePairedSign(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr , i + iIteratorHead)))     // Stop
                         {
                             Stop = true;
                             EndFix = i + (iIteratorHead - 1);
@@ -590,12 +590,12 @@ public static class PersianRenderer
                     }
                     StartFix = -1; EndFix = -1; Stop = false; StopSeq = false;
                 };
-                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr , i + iIteratorHead))
+                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr , i + iIteratorHead))
                 {
                     i++;
                     formatingDataSeekSeq.isPairedSign = false;
                     // lastCondition for split numbers for example :  (1234) <== making spaces between numbers
-                    if (!formatingDataSeek.IsSplitPairedSingSTART(ref charArr , i) && formatingDataSeekSeq.TraceToPairedSing(ref charArr , i + iIteratorHead).NextValue == charArr.Length - 2)
+                    if (!formatingDataSeek.IsSplitPairedSignStart(ref charArr , i) && formatingDataSeekSeq.TraceToPairedSign(ref charArr , i + iIteratorHead).NextValue == charArr.Length - 2)
                         i--;
                     // firstReverserCondition for split numbers for example :  (1234) <== making spaces between numbers
                     // (
@@ -797,8 +797,8 @@ public static class PersianRenderer
             {
                 formatingDataSeek.Calculate(ref charArr, i);
                 if ((!formatingDataSeek.isRightToLeft && !formatingDataSeek.isPairedSign && charArr[i] != ' ')     // LeftToRight character
-                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSing(ref charArr, i + 1).RightToLeft))     // ' '
-                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSingSTART(ref charArr, i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr, i))))                  // PairedSing
+                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSign(ref charArr, i + 1).RightToLeft))     // ' '
+                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSignStart(ref charArr, i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr, i))))                  // PairedSign
                 {
                     iIteratorHead = 1;
                     for (; iIteratorHead + i < charArr.Length; iIteratorHead++)
@@ -808,7 +808,7 @@ public static class PersianRenderer
                         StopSeq = true;
                         // Stop condition
                         if (formatingDataSeekSeq.isRightToLeft    // Stop
-                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoineablePairedSing(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr, i + iIteratorHead)))     // Stop
+                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoinablePairedSign(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr, i + iIteratorHead)))     // Stop
                         {
                             Stop = true;
                             EndFix = i + (iIteratorHead - 1);
@@ -838,12 +838,12 @@ public static class PersianRenderer
                     }
                     StartFix = -1; EndFix = -1; Stop = false; StopSeq = false;
                 };
-                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr, i + iIteratorHead))
+                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr, i + iIteratorHead))
                 {
                     i++;
                     formatingDataSeekSeq.isPairedSign = false;
                     // lastCondition for split numbers for example :  (1234) <== making spaces between numbers
-                    if (!formatingDataSeek.IsSplitPairedSingSTART(ref charArr, i) && formatingDataSeekSeq.TraceToPairedSing(ref charArr, i + iIteratorHead).NextValue == charArr.Length - 2)
+                    if (!formatingDataSeek.IsSplitPairedSignStart(ref charArr, i) && formatingDataSeekSeq.TraceToPairedSign(ref charArr, i + iIteratorHead).NextValue == charArr.Length - 2)
                         i--;
                     // firstReverserCondition for split numbers for example :  (1234) <== making spaces between numbers
                     // (
@@ -1039,8 +1039,8 @@ public static class PersianRenderer
             {
                 formatingDataSeek.Calculate(ref charArr, i);
                 if ((!formatingDataSeek.isRightToLeft && !formatingDataSeek.isPairedSign && charArr[i] != ' ')     // LeftToRight character
-                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSing(ref charArr, i + 1).RightToLeft))     // ' '
-                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSingSTART(ref charArr , i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr , i))))                  // PairedSing
+                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSign(ref charArr, i + 1).RightToLeft))     // ' '
+                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSignStart(ref charArr , i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr , i))))                  // PairedSign
                 {
                     iIteratorHead = 1;
                     for (; iIteratorHead + i < charArr.Length; iIteratorHead++)
@@ -1050,7 +1050,7 @@ public static class PersianRenderer
                         StopSeq = true;
                         // Stop condition
                         if (formatingDataSeekSeq.isRightToLeft    // Stop
-                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoineablePairedSing(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr , i + iIteratorHead)))     // Stop
+                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoinablePairedSign(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr , i + iIteratorHead)))     // Stop
                         {
                             Stop = true;
                             EndFix = i + (iIteratorHead - 1);
@@ -1080,12 +1080,12 @@ public static class PersianRenderer
                     }
                     StartFix = -1; EndFix = -1; Stop = false; StopSeq = false;
                 };
-                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr , i + iIteratorHead))
+                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr , i + iIteratorHead))
                 {
                     i++;
                     formatingDataSeekSeq.isPairedSign = false;
                     // lastCondition for split numbers for example :  (1234) <== making spaces between numbers
-                    if (!formatingDataSeek.IsSplitPairedSingSTART(ref charArr , i) && formatingDataSeekSeq.TraceToPairedSing(ref charArr , i + iIteratorHead).NextValue == charArr.Length - 2)
+                    if (!formatingDataSeek.IsSplitPairedSignStart(ref charArr , i) && formatingDataSeekSeq.TraceToPairedSign(ref charArr , i + iIteratorHead).NextValue == charArr.Length - 2)
                         i--;
                     // firstReverserCondition for split numbers for example :  (1234) <== making spaces between numbers
                     // (
@@ -1279,8 +1279,8 @@ public static class PersianRenderer
             {
                 formatingDataSeek.Calculate(ref charArr, i);
                 if ((!formatingDataSeek.isRightToLeft && !formatingDataSeek.isPairedSign && charArr[i] != ' ')     // LeftToRight character
-                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSing(ref charArr, i + 1).RightToLeft))     // ' '
-                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSingSTART(ref charArr, i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr, i))))                  // PairedSing
+                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSign(ref charArr, i + 1).RightToLeft))     // ' '
+                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSignStart(ref charArr, i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr, i))))                  // PairedSign
                 {
                     iIteratorHead = 1;
                     for (; iIteratorHead + i < charArr.Length; iIteratorHead++)
@@ -1290,7 +1290,7 @@ public static class PersianRenderer
                         StopSeq = true;
                         // Stop condition
                         if (formatingDataSeekSeq.isRightToLeft    // Stop
-                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoineablePairedSing(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr, i + iIteratorHead)))     // Stop
+                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoinablePairedSign(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr, i + iIteratorHead)))     // Stop
                         {
                             Stop = true;
                             EndFix = i + (iIteratorHead - 1);
@@ -1320,12 +1320,12 @@ public static class PersianRenderer
                     }
                     StartFix = -1; EndFix = -1; Stop = false; StopSeq = false;
                 };
-                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr, i + iIteratorHead))
+                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr, i + iIteratorHead))
                 {
                     i++;
                     formatingDataSeekSeq.isPairedSign = false;
                     // lastCondition for split numbers for example :  (1234) <== making spaces between numbers
-                    if (!formatingDataSeek.IsSplitPairedSingSTART(ref charArr, i) && formatingDataSeekSeq.TraceToPairedSing(ref charArr, i + iIteratorHead).NextValue == charArr.Length - 2)
+                    if (!formatingDataSeek.IsSplitPairedSignStart(ref charArr, i) && formatingDataSeekSeq.TraceToPairedSign(ref charArr, i + iIteratorHead).NextValue == charArr.Length - 2)
                         i--;
                     // firstReverserCondition for split numbers for example :  (1234) <== making spaces between numbers
                     // (
@@ -1486,8 +1486,8 @@ public static class PersianRenderer
                 formatingDataSeek.Calculate(ref charArr, i);
 
                 if ((!formatingDataSeek.isRightToLeft && !formatingDataSeek.isPairedSign && charArr[i] != ' ')     // LeftToRight character
-                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSing(ref charArr, i + 1).RightToLeft))     // ' '
-                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSingSTART(ref charArr, i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr, i))))                  // PairedSing
+                    || (charArr[i] == ' ' && (!formatingDataSeek.TraceIsSpace(ref charArr, i).RightToLeft || !formatingDataSeek.TraceToPairedSign(ref charArr, i + 1).RightToLeft))     // ' '
+                    || (formatingDataSeek.isPairedSign && !formatingDataSeek.IsSplitPairedSignStart(ref charArr, i) || (formatingDataSeek.isPairedSign && formatingDataSeek.IsJoinableStart(ref charArr, i))))                  // PairedSign
                 {
                     iIteratorHead = 1;
                     for (; iIteratorHead + i < charArr.Length; iIteratorHead++)
@@ -1497,7 +1497,7 @@ public static class PersianRenderer
                         StopSeq = true;
                         // Stop condition
                         if (formatingDataSeekSeq.isRightToLeft    // Stop
-                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoineablePairedSing(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr, i + iIteratorHead)))     // Stop
+                            || (formatingDataSeekSeq.isPairedSign && !formatingDataSeekSeq.IsJoinablePairedSign(ref charArr, ref i, ref iIteratorHead) && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr, i + iIteratorHead)))     // Stop
                         {
                             Stop = true;
                             EndFix = i + (iIteratorHead - 1);
@@ -1529,12 +1529,12 @@ public static class PersianRenderer
                     }
                     StartFix = -1; EndFix = -1; Stop = false; StopSeq = false;
                 };
-                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsPairedSplitSingEND(ref charArr, i + iIteratorHead))
+                if (formatingDataSeekSeq.isPairedSign && formatingDataSeekSeq.IsSplitPairedSignEnd(ref charArr, i + iIteratorHead))
                 {
                     i++;
                     formatingDataSeekSeq.isPairedSign = false;
                     // lastCondition for split numbers for example :  (1234) <== making spaces between numbers
-                    if (!formatingDataSeek.IsSplitPairedSingSTART(ref charArr, i) && formatingDataSeekSeq.TraceToPairedSing(ref charArr, i + iIteratorHead).NextValue == charArr.Length - 2)
+                    if (!formatingDataSeek.IsSplitPairedSignStart(ref charArr, i) && formatingDataSeekSeq.TraceToPairedSign(ref charArr, i + iIteratorHead).NextValue == charArr.Length - 2)
                         i--;
                     // firstReverserCondition for split numbers for example :  (1234) <== making spaces between numbers
                     // (
