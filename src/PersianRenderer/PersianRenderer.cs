@@ -382,7 +382,7 @@ public static class PersianRenderer
             {
                 replacementMap[iStringReverseIterartion] = StartIterationIndex;
 
-                CurrentChar.Value = Convert.ToInt32(str[StartIterationIndex]);    // EndValue -------------------------
+                CurrentChar.Value = str[StartIterationIndex];    // EndValue -------------------------
                 ShapeDic.TryGetValue(CurrentChar.Value, out CurrentChar.Shape);    // Shape using of ShapeDic                                                  <<------------
                 // Number Mode
                 if (numberMode == NumberMode.PersianMode1 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
@@ -397,7 +397,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = Convert.ToInt32(str[StartIterationIndex + TraceLastFromStart]);     // EndValue ---------------
+                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(LastChar.Value , out LastChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
                 } while (LastChar.Shape == 1);
@@ -409,7 +409,7 @@ public static class PersianRenderer
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = Convert.ToInt32(str[StartIterationIndex - TraceLastFromStart]);     // EndValue ---------------
+                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
                 } while (TraceChar.Shape == 1);
@@ -421,7 +421,7 @@ public static class PersianRenderer
                     if (str[StartIterationIndex + 1] == 1610 && str[StartIterationIndex + 2] == 1575 && str[StartIterationIndex + 3] == 1604)
                     {
                         byte nextShape = 0;
-                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue((int)str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
+                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue(str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
                         {
                             charArr[iStringReverseIterartion] = '\uFDFC';
                             StartIterationIndex += 3;
@@ -631,7 +631,7 @@ public static class PersianRenderer
         {
             for (; StartIterationIndex < StopIterationIndex; StartIterationIndex++, iStringReverseIterartion--)
             {
-                CurrentChar.Value = Convert.ToInt32(str[StartIterationIndex]);    // EndValue -------------------------
+                CurrentChar.Value = str[StartIterationIndex];    // EndValue -------------------------
                 ShapeDic.TryGetValue(CurrentChar.Value, out CurrentChar.Shape);    // Shape using of ShapeDic                                                  <<------------
                 // Number Mode
                 if (numberMode == NumberMode.PersianMode1 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
@@ -646,7 +646,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = Convert.ToInt32(str[StartIterationIndex + TraceLastFromStart]);     // EndValue ---------------
+                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(LastChar.Value, out LastChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
                 } while (LastChar.Shape == 1);
@@ -658,7 +658,7 @@ public static class PersianRenderer
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = Convert.ToInt32(str[StartIterationIndex - TraceLastFromStart]);     // EndValue ---------------
+                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
                 } while (TraceChar.Shape == 1);
@@ -670,7 +670,7 @@ public static class PersianRenderer
                     if (str[StartIterationIndex + 1] == 1610 && str[StartIterationIndex + 2] == 1575 && str[StartIterationIndex + 3] == 1604)
                     {
                         byte nextShape = 0;
-                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue((int)str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
+                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue(str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
                         {
                             charArr[iStringReverseIterartion] = '\uFDFC';
                             StartIterationIndex += 3;
@@ -873,7 +873,7 @@ public static class PersianRenderer
         {
             for (; StartIterationIndex < StopIterationIndex; StartIterationIndex++, iStringReverseIterartion--)
             {
-                CurrentChar.Value = Convert.ToInt32(str[StartIterationIndex]);    // EndValue -------------------------
+                CurrentChar.Value = str[StartIterationIndex];    // EndValue -------------------------
                 ShapeDic.TryGetValue(CurrentChar.Value, out CurrentChar.Shape);    // Shape using of ShapeDic                                                  <<------------
                 // Number Mode
                 if (numberMode == NumberMode.PersianMode1 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
@@ -888,7 +888,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = Convert.ToInt32(str[StartIterationIndex + TraceLastFromStart]);     // EndValue ---------------
+                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(LastChar.Value, out LastChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
                 } while (LastChar.Shape == 1);
@@ -900,7 +900,7 @@ public static class PersianRenderer
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = Convert.ToInt32(str[StartIterationIndex - TraceLastFromStart]);     // EndValue ---------------
+                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
                 } while (TraceChar.Shape == 1);
@@ -912,7 +912,7 @@ public static class PersianRenderer
                     if (str[StartIterationIndex + 1] == 1610 && str[StartIterationIndex + 2] == 1575 && str[StartIterationIndex + 3] == 1604)
                     {
                         byte nextShape = 0;
-                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue((int)str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
+                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue(str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
                         {
                             charArr[iStringReverseIterartion] = '\uFDFC';
                             StartIterationIndex += 3;
@@ -1115,7 +1115,7 @@ public static class PersianRenderer
         {
             for (; StartIterationIndex < StopIterationIndex; StartIterationIndex++, iStringReverseIterartion--)
             {
-                CurrentChar.Value = Convert.ToInt32(str[StartIterationIndex]);    // EndValue -------------------------
+                CurrentChar.Value = str[StartIterationIndex];    // EndValue -------------------------
                 ShapeDic.TryGetValue(CurrentChar.Value, out CurrentChar.Shape);    // Shape using of ShapeDic                                                  <<------------
                 // Number Mode
                 if (CurrentChar.Value > 47 && CurrentChar.Value < 58)
@@ -1128,7 +1128,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = Convert.ToInt32(str[StartIterationIndex + TraceLastFromStart]);     // EndValue ---------------
+                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(LastChar.Value , out LastChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
                 } while (LastChar.Shape == 1);
@@ -1140,7 +1140,7 @@ public static class PersianRenderer
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = Convert.ToInt32(str[StartIterationIndex - TraceLastFromStart]);     // EndValue ---------------
+                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
                 } while (TraceChar.Shape == 1);
@@ -1152,7 +1152,7 @@ public static class PersianRenderer
                     if (str[StartIterationIndex + 1] == 1610 && str[StartIterationIndex + 2] == 1575 && str[StartIterationIndex + 3] == 1604)
                     {
                         byte nextShape = 0;
-                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue((int)str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
+                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue(str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
                         {
                             charArr[iStringReverseIterartion] = '\uFDFC';
                             StartIterationIndex += 3;
@@ -1359,7 +1359,7 @@ public static class PersianRenderer
         {
             for (; StartIterationIndex < StopIterationIndex; StartIterationIndex++, iStringReverseIterartion--)
             {
-                CurrentChar.Value = Convert.ToInt32(str[StartIterationIndex]);    // EndValue -------------------------
+                CurrentChar.Value = str[StartIterationIndex];    // EndValue -------------------------
                 ShapeDic.TryGetValue(CurrentChar.Value, out CurrentChar.Shape);    // Shape using of ShapeDic                                                  <<------------
                 // Number Mode
                 if (numberMode == NumberMode.PersianMode1 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
@@ -1374,7 +1374,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = Convert.ToInt32(str[StartIterationIndex + TraceLastFromStart]);     // EndValue ---------------
+                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(LastChar.Value , out LastChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
                 } while (LastChar.Shape == 1);
@@ -1386,7 +1386,7 @@ public static class PersianRenderer
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = Convert.ToInt32(str[StartIterationIndex - TraceLastFromStart]);     // EndValue ---------------
+                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
                     ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
                 } while (TraceChar.Shape == 1);
@@ -1398,7 +1398,7 @@ public static class PersianRenderer
                     if (str[StartIterationIndex + 1] == 1610 && str[StartIterationIndex + 2] == 1575 && str[StartIterationIndex + 3] == 1604)
                     {
                         byte nextShape = 0;
-                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue((int)str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
+                        if (StartIterationIndex + 4 >= str.Length || ShapeDic.TryGetValue(str[StartIterationIndex + 4], out nextShape) == false || (nextShape == 4 && nextShape == 2))
                         {
                             charArr[iStringReverseIterartion] = '\uFDFC';
                             StartIterationIndex += 3;
