@@ -517,7 +517,7 @@ public static class PersianRenderer
                         }
                         else
                         if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     }
@@ -529,7 +529,7 @@ public static class PersianRenderer
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
                     if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                 }
@@ -766,7 +766,7 @@ public static class PersianRenderer
                         }
                         else
                         if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     }
@@ -778,7 +778,7 @@ public static class PersianRenderer
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
                     if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                 }
@@ -1008,7 +1008,7 @@ public static class PersianRenderer
                         }
                         else
                         if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     }
@@ -1020,7 +1020,7 @@ public static class PersianRenderer
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
                     if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                 }
@@ -1248,7 +1248,7 @@ public static class PersianRenderer
                         }
                         else
                         if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     }
@@ -1260,7 +1260,7 @@ public static class PersianRenderer
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
                     if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                 }
@@ -1454,7 +1454,7 @@ public static class PersianRenderer
                         }
                         else
                         if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                            charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     }
@@ -1466,7 +1466,7 @@ public static class PersianRenderer
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
                     if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
-                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=30
+                        charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                 }
