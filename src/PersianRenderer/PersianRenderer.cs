@@ -368,9 +368,9 @@ public static class PersianRenderer
         replacementMap = new int[str.Length];
 
         char[] charArr = new char[str.Length];
-        CharProperties LastChar = new CharProperties(0, 0),
+        CharProperties NextChar = new CharProperties(0, 0),
                        CurrentChar = new CharProperties(0, 0),
-                       TraceChar = new CharProperties(0, 0);
+                       PreviousChar = new CharProperties(0, 0);
 
         int StartIterationIndex      = StartIndex,
             StopIterationIndex       = StartIndex + Len,
@@ -390,29 +390,29 @@ public static class PersianRenderer
                 if (numberMode == NumberMode.PersianMode2 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
                     CurrentChar.Value += 1728;
 
-                // LastChar
+                // NextChar
                 int TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(LastChar.Value , out LastChar.Shape);   // Shape using of ShapeDic         <<------------
+                    NextChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(NextChar.Value , out NextChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
-                } while (LastChar.Shape == 1);
+                } while (NextChar.Shape == 1);
 
-                // TraceChar
+                // PreviousChar
                 TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
+                    PreviousChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(PreviousChar.Value, out PreviousChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
-                } while (TraceChar.Shape == 1);
+                } while (PreviousChar.Shape == 1);
 
                 // Replacements
                 // ------- Riali Sign -------
@@ -434,7 +434,7 @@ public static class PersianRenderer
                 {
                     if (str[StartIterationIndex + 1] == 1575)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEFB';//الف
                         else
                             charArr[iStringReverseIterartion] = '\uFEFC';//ا
@@ -443,7 +443,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1573)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF9';//الف با همزه پایین
                         else
                             charArr[iStringReverseIterartion] = '\uFEFA';//ا
@@ -452,7 +452,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1571)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF7';//الف با همزه بالا
                         else
                             charArr[iStringReverseIterartion] = '\uFEF8';//ا
@@ -461,7 +461,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1570)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF5';//الف با مد
                         else
                             charArr[iStringReverseIterartion] = '\uFEF6';//ا
@@ -474,7 +474,7 @@ public static class PersianRenderer
                 {
                     if (StartIterationIndex == 0)
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
                             if (CurrentChar.Value != 1609)
                                 charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 2); // Shape=2
@@ -491,16 +491,16 @@ public static class PersianRenderer
                     }
                     else if (StartIterationIndex == charArr.Length - 1)
                     {
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);        // Shape=0
                         else
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);            // Shape=1
                     }
                     else
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
-                            if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                            if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             {
                                 if (CurrentChar.Value != 1609)
                                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 3);      // Shape=3
@@ -516,7 +516,7 @@ public static class PersianRenderer
                             }
                         }
                         else
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -528,7 +528,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == 0)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
-                    if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                    if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -619,9 +619,9 @@ public static class PersianRenderer
     public static string RenderStrSingleLine(string str, NumberMode numberMode, int StartIndex, int Len)
     {
         char[] charArr = new char[str.Length];
-        CharProperties LastChar = new CharProperties(0, 0),
+        CharProperties NextChar = new CharProperties(0, 0),
                        CurrentChar = new CharProperties(0, 0),
-                       TraceChar = new CharProperties(0, 0);
+                       PreviousChar = new CharProperties(0, 0);
 
         int StartIterationIndex = StartIndex,
             StopIterationIndex = StartIndex + Len,
@@ -639,29 +639,29 @@ public static class PersianRenderer
                 if (numberMode == NumberMode.PersianMode2 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
                     CurrentChar.Value += 1728;
 
-                // LastChar
+                // NextChar
                 int TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(LastChar.Value, out LastChar.Shape);   // Shape using of ShapeDic         <<------------
+                    NextChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(NextChar.Value, out NextChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
-                } while (LastChar.Shape == 1);
+                } while (NextChar.Shape == 1);
 
-                // TraceChar
+                // PreviousChar
                 TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
+                    PreviousChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(PreviousChar.Value, out PreviousChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
-                } while (TraceChar.Shape == 1);
+                } while (PreviousChar.Shape == 1);
 
                 // Replacements
                 // ------- Riali Sign -------
@@ -683,7 +683,7 @@ public static class PersianRenderer
                 {
                     if (str[StartIterationIndex + 1] == 1575)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEFB';//الف
                         else
                             charArr[iStringReverseIterartion] = '\uFEFC';//ا
@@ -692,7 +692,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1573)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF9';//الف با همزه پایین
                         else
                             charArr[iStringReverseIterartion] = '\uFEFA';//ا
@@ -701,7 +701,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1571)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF7';//الف با همزه بالا
                         else
                             charArr[iStringReverseIterartion] = '\uFEF8';//ا
@@ -710,7 +710,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1570)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF5';//الف با مد
                         else
                             charArr[iStringReverseIterartion] = '\uFEF6';//ا
@@ -723,7 +723,7 @@ public static class PersianRenderer
                 {
                     if (StartIterationIndex == 0)
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
                             if (CurrentChar.Value != 1609)
                                 charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 2); // Shape=2
@@ -740,16 +740,16 @@ public static class PersianRenderer
                     }
                     else if (StartIterationIndex == charArr.Length - 1)
                     {
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);        // Shape=0
                         else
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);            // Shape=1
                     }
                     else
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
-                            if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                            if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             {
                                 if (CurrentChar.Value != 1609)
                                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 3);      // Shape=3
@@ -765,7 +765,7 @@ public static class PersianRenderer
                             }
                         }
                         else
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -777,7 +777,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == 0)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
-                    if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                    if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -861,9 +861,9 @@ public static class PersianRenderer
     public static string RenderStrSingleLine(string str, NumberMode numberMode)
     {
         char[] charArr = new char[str.Length];
-        CharProperties LastChar = new CharProperties(0, 0),
+        CharProperties NextChar = new CharProperties(0, 0),
                        CurrentChar = new CharProperties(0, 0),
-                       TraceChar = new CharProperties(0, 0);
+                       PreviousChar = new CharProperties(0, 0);
 
         int StartIterationIndex = 0,
             StopIterationIndex = str.Length,
@@ -881,29 +881,29 @@ public static class PersianRenderer
                 if (numberMode == NumberMode.PersianMode2 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
                     CurrentChar.Value += 1728;
 
-                // LastChar
+                // NextChar
                 int TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(LastChar.Value, out LastChar.Shape);   // Shape using of ShapeDic         <<------------
+                    NextChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(NextChar.Value, out NextChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
-                } while (LastChar.Shape == 1);
+                } while (NextChar.Shape == 1);
 
-                // TraceChar
+                // PreviousChar
                 TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
+                    PreviousChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(PreviousChar.Value, out PreviousChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
-                } while (TraceChar.Shape == 1);
+                } while (PreviousChar.Shape == 1);
 
                 // Replacements
                 // ------- Riali Sign -------
@@ -925,7 +925,7 @@ public static class PersianRenderer
                 {
                     if (str[StartIterationIndex + 1] == 1575)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEFB';//الف
                         else
                             charArr[iStringReverseIterartion] = '\uFEFC';//ا
@@ -934,7 +934,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1573)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF9';//الف با همزه پایین
                         else
                             charArr[iStringReverseIterartion] = '\uFEFA';//ا
@@ -943,7 +943,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1571)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF7';//الف با همزه بالا
                         else
                             charArr[iStringReverseIterartion] = '\uFEF8';//ا
@@ -952,7 +952,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1570)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF5';//الف با مد
                         else
                             charArr[iStringReverseIterartion] = '\uFEF6';//ا
@@ -965,7 +965,7 @@ public static class PersianRenderer
                 {
                     if (StartIterationIndex == 0)
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
                             if (CurrentChar.Value != 1609)
                                 charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 2); // Shape=2
@@ -982,16 +982,16 @@ public static class PersianRenderer
                     }
                     else if (StartIterationIndex == charArr.Length - 1)
                     {
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);        // Shape=0
                         else
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);            // Shape=1
                     }
                     else
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
-                            if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                            if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             {
                                 if (CurrentChar.Value != 1609)
                                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 3);      // Shape=3
@@ -1007,7 +1007,7 @@ public static class PersianRenderer
                             }
                         }
                         else
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -1019,7 +1019,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == 0)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
-                    if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                    if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -1103,9 +1103,9 @@ public static class PersianRenderer
     public static string RenderStrSingleLine(string str)
     {
         char[] charArr = new char[str.Length];
-        CharProperties LastChar = new CharProperties(0, 0),
+        CharProperties NextChar = new CharProperties(0, 0),
                        CurrentChar = new CharProperties(0, 0),
-                       TraceChar = new CharProperties(0, 0);
+                       PreviousChar = new CharProperties(0, 0);
 
         int StartIterationIndex = 0,
             StopIterationIndex = str.Length,
@@ -1121,29 +1121,29 @@ public static class PersianRenderer
                 if (CurrentChar.Value > 47 && CurrentChar.Value < 58)
                     CurrentChar.Value += 1584;
 
-                // LastChar
+                // NextChar
                 int TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(LastChar.Value , out LastChar.Shape);   // Shape using of ShapeDic         <<------------
+                    NextChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(NextChar.Value , out NextChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
-                } while (LastChar.Shape == 1);
+                } while (NextChar.Shape == 1);
 
-                // TraceChar
+                // PreviousChar
                 TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
+                    PreviousChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(PreviousChar.Value, out PreviousChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
-                } while (TraceChar.Shape == 1);
+                } while (PreviousChar.Shape == 1);
 
                 // Replacements
                 // ------- Riali Sign -------
@@ -1165,7 +1165,7 @@ public static class PersianRenderer
                 {
                     if (str[StartIterationIndex + 1] == 1575)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEFB';//الف
                         else
                             charArr[iStringReverseIterartion] = '\uFEFC';//ا
@@ -1174,7 +1174,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1573)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF9';//الف با همزه پایین
                         else
                             charArr[iStringReverseIterartion] = '\uFEFA';//ا
@@ -1183,7 +1183,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1571)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF7';//الف با همزه بالا
                         else
                             charArr[iStringReverseIterartion] = '\uFEF8';//ا
@@ -1192,7 +1192,7 @@ public static class PersianRenderer
                     }
                     else if (str[StartIterationIndex + 1] == 1570)
                     {
-                        if (TraceChar.Shape != 4)
+                        if (PreviousChar.Shape != 4)
                             charArr[iStringReverseIterartion] = '\uFEF5';//الف با مد
                         else
                             charArr[iStringReverseIterartion] = '\uFEF6';//ا
@@ -1205,7 +1205,7 @@ public static class PersianRenderer
                 {
                     if (StartIterationIndex == 0)
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
                             if (CurrentChar.Value != 1609)
                                 charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 2); // Shape=2
@@ -1222,16 +1222,16 @@ public static class PersianRenderer
                     }
                     else if (StartIterationIndex == charArr.Length - 1)
                     {
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);        // Shape=0
                         else
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);            // Shape=1
                     }
                     else
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
-                            if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                            if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             {
                                 if (CurrentChar.Value != 1609)
                                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 3);      // Shape=3
@@ -1247,7 +1247,7 @@ public static class PersianRenderer
                             }
                         }
                         else
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -1259,7 +1259,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == 0)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
-                    if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                    if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -1347,9 +1347,9 @@ public static class PersianRenderer
     public static string RenderStrForTextMesh(string str, NumberMode numberMode)
     {
         char[] charArr = new char[str.Length];
-        CharProperties LastChar = new CharProperties(0, 0),
+        CharProperties NextChar = new CharProperties(0, 0),
                        CurrentChar = new CharProperties(0, 0),
-                       TraceChar = new CharProperties(0, 0);
+                       PreviousChar = new CharProperties(0, 0);
 
         int StartIterationIndex = 0,
             StopIterationIndex = str.Length,
@@ -1367,29 +1367,29 @@ public static class PersianRenderer
                 if (numberMode == NumberMode.PersianMode2 && CurrentChar.Value > 47 && CurrentChar.Value < 58)
                     CurrentChar.Value += 1728;
 
-                // LastChar
+                // NextChar
                 int TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex == charArr.Length - TraceLastFromStart)
                         break;
 
-                    LastChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(LastChar.Value , out LastChar.Shape);   // Shape using of ShapeDic         <<------------
+                    NextChar.Value = str[StartIterationIndex + TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(NextChar.Value , out NextChar.Shape);   // Shape using of ShapeDic         <<------------
                     TraceLastFromStart++;
-                } while (LastChar.Shape == 1);
+                } while (NextChar.Shape == 1);
 
-                // TraceChar
+                // PreviousChar
                 TraceLastFromStart = 1;
                 do
                 {
                     if (StartIterationIndex <= TraceLastFromStart - 1)
                         break;
 
-                    TraceChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
-                    ShapeDic.TryGetValue(TraceChar.Value, out TraceChar.Shape);   // Shape using of ShapeDic           <<------------
+                    PreviousChar.Value = str[StartIterationIndex - TraceLastFromStart];     // EndValue ---------------
+                    ShapeDic.TryGetValue(PreviousChar.Value, out PreviousChar.Shape);   // Shape using of ShapeDic           <<------------
                     TraceLastFromStart++;
-                } while (TraceChar.Shape == 1);
+                } while (PreviousChar.Shape == 1);
 
                 // Replacements
                 // ------- Riali Sign -------
@@ -1411,7 +1411,7 @@ public static class PersianRenderer
                 {
                     if (StartIterationIndex == 0)
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
                             if (CurrentChar.Value != 1609)
                                 charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 2); // Shape=2
@@ -1428,16 +1428,16 @@ public static class PersianRenderer
                     }
                     else if (StartIterationIndex == charArr.Length - 1)
                     {
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);        // Shape=0
                         else
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);            // Shape=1
                     }
                     else
                     {
-                        if (LastChar.Shape == 2 || LastChar.Shape == 4 || LastChar.Value == 1600)
+                        if (NextChar.Shape == 2 || NextChar.Shape == 4 || NextChar.Value == 1600)
                         {
-                            if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                            if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             {
                                 if (CurrentChar.Value != 1609)
                                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 3);      // Shape=3
@@ -1453,7 +1453,7 @@ public static class PersianRenderer
                             }
                         }
                         else
-                        if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                        if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                             charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                         else
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
@@ -1465,7 +1465,7 @@ public static class PersianRenderer
                     if (StartIterationIndex == 0)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
                     else
-                    if (TraceChar.Shape == 4 || TraceChar.Value == 1600)
+                    if (PreviousChar.Shape == 4 || PreviousChar.Value == 1600)
                         charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value] + 1);      // Shape=0
                     else
                     charArr[iStringReverseIterartion] = (char)(CharDic[CurrentChar.Value]);          // Shape=1
