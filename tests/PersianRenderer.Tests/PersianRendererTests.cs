@@ -2,12 +2,12 @@ using System;
 using Xunit;
 
 /// <summary>
-/// Jobs of PersianRenderer through its public calls, then the rules they rest on.
+/// The public calls of PersianRenderer, then the rules they rest on.
 /// Rendered strings are presentation forms in visual order; a ligature's output is one character.
 /// </summary>
 public class PersianRendererTests
 {
-    #region Jobs
+    #region Calls
     [Fact]
     public void RenderSingleLineShapesLigatesAndReverses()
     {
